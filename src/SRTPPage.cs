@@ -639,7 +639,7 @@ using SRT.Titan.Hosting;
     {
         #region Static Helpers
 
-        private static string s_basePath = @"C:\TitanTestData";
+        private static string s_basePath = Environment.GetEnvironmentVariable("TITAN_TEST_DATA") ?? @"C:\TitanTestData";
 
         private static string GetAbsolutePath(string path)
         {
@@ -648,7 +648,7 @@ using SRT.Titan.Hosting;
 
         private static string NormalizePath(string path)
         {
-            return path.Replace(@"/", @"\");
+            return path.Replace('/', Path.DirectorySeparatorChar);
         }
 
         public static bool IsDirectory(string path)
@@ -878,7 +878,7 @@ using SRT.Titan.Hosting;
             TestServerAPIResult result = new TestServerAPIResult();
             result.ErrorCode = 0;
 
-            if (AuthenticationType == "QuickLink")
+            if (AuthenticationType == "QuickSend")
             {
                 if (UserName == "AA-12-BB" && Password == "<test-password>")
                 {
@@ -993,7 +993,7 @@ using SRT.Titan.Hosting;
 
         public ServerAPIResult RenameFolder(string Session, string OrigPath, string DestPath)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return RenameFile(Session, OrigPath, DestPath);
         }
 
         public int SetPassword(string Session, string OldPassword, string NewPassword, int Encryption)

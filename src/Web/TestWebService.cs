@@ -14,8 +14,10 @@ using System.Security;
             set { _errorCode = value; }
         }
 
+        private object _result;
         public object Result {
-            get { return null; }
+            get { return _result; }
+            set { _result = value; }
         }
     }
 
@@ -114,12 +116,13 @@ using System.Security;
                     str.Append(string.Format("<errorMessage>{0}</errorMessage>\r\n", SecurityElement.Escape(SRTServer.GetErrorMessage(result.ErrorCode))));
                 } else {
                     DataTable dt = result.Result as DataTable;
-                    if (dt != null) {
+                    DataRecord record = result.Result as DataRecord;
+                    if (dt != null || record != null) {
                         str.Append("<result>\r\n");
-                        int count = dt.Count;
+                        int count = (dt != null ? dt.Count : 1);
                         if (count > 0) {
                             for (int i = 0; i < count; i++) {
-                                DataRecord row = dt[i];
+                                DataRecord row = (dt != null ? dt[i] : record);
                                 for (int fieldCount = row.Count, j = 0; j < fieldCount; j++) {
                                     string columnName = row.GetColumnName(j);
                                     object value = row[j];
@@ -132,6 +135,8 @@ using System.Security;
                             }
                         }
                         str.Append("</result>\r\n");
+                    } else if (result.Result is string) {
+                        str.Append(string.Format("<result>{0}</result>\r\n", SecurityElement.Escape((string) result.Result)));
                     }
                 }
             }
@@ -354,6 +359,7 @@ using System.Security;
             WebServerAPIResult result = new WebServerAPIResult();
             try {
                 result.ErrorCode = SRTServer.CreateFileSystem().GetPermissions(session, path, out perms);
+                result.Result = perms;
             } catch {}
             return ProcessAPIResult("GetPermissions", result);
         }

@@ -1,5 +1,0 @@
-public enum ListFilter : int {
-    All = 0,
-    Folders = 1,
-    Files = 2,
-}
