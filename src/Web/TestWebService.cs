@@ -277,7 +277,7 @@ using System.Security;
             WebServerAPIResult result = new WebServerAPIResult();
             try {
                 result.ErrorCode = SRTServer.CreateFileSystem().DeleteFile(session, path);
-            } catch {}
+            } catch { result = null; }
             return ProcessAPIResult("DeleteFile", result);
         }
 
@@ -302,7 +302,7 @@ using System.Security;
             WebServerAPIResult result = new WebServerAPIResult();
             try {
                 result.ErrorCode = SRTServer.CreateFileSystem().DeleteFolder(session, path);
-            } catch {}
+            } catch { result = null; }
             return ProcessAPIResult("DeleteFolder", result);
         }
 
@@ -360,7 +360,7 @@ using System.Security;
             try {
                 result.ErrorCode = SRTServer.CreateFileSystem().GetPermissions(session, path, out perms);
                 result.Result = perms;
-            } catch {}
+            } catch { result = null; }
             return ProcessAPIResult("GetPermissions", result);
         }
 
@@ -380,7 +380,7 @@ using System.Security;
             WebServerAPIResult result = new WebServerAPIResult();
             try {
                 result.ErrorCode = SRTServer.CreateFileSystem().Logoff(session);
-            } catch {}
+            } catch { result = null; }
             return ProcessAPIResult("Logoff", result);
         }
 

@@ -59,6 +59,13 @@ public class WebServiceTests
     }
 
     [Fact]
+    public void DeleteThatThrowsAnswersAnErrorNotSuccess()
+    {
+        Assert.Equal("-1", Text(_service.DeleteFile("s", null), "/DeleteFileResponse/errorCode"));
+        Assert.Equal("-1", Text(_service.DeleteFolder("s", null), "/DeleteFolderResponse/errorCode"));
+    }
+
+    [Fact]
     public void RenameFileMovesAFile()
     {
         File.WriteAllText(TestData.Local(_folder + "/a.txt"), "hello");
