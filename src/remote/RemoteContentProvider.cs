@@ -77,7 +77,7 @@ public static class RemoteContentProvider
 
     public static IEnumerable SelectDirectoryContent(SRTPage page, ListFilter filter, string location, out ServerAPIResult result)
     {
-        List<FileElement> rudeRetVal = new List<FileElement>();
+        List<FileElement> retVal = new List<FileElement>();
 
         FileSystem fs = page.GetServer().CreateFileSystem();
         result = fs.List(page.SRTSession, location, 0, -1);
@@ -96,25 +96,25 @@ public static class RemoteContentProvider
                 {
                     if ((filter == ListFilter.NoFilter) || (filter == ListFilter.Folders))
                     {
-                        rudeRetVal.Add(new FileElement(record, location));
+                        retVal.Add(new FileElement(record, location));
                     }
                 }
                 else
                 {
                     if (filter != ListFilter.Folders) 
                     {
-                        rudeRetVal.Add(new FileElement(record, location));
+                        retVal.Add(new FileElement(record, location));
                     }
                 }
             }
         }
 
-        return rudeRetVal;
+        return retVal;
     }
 
     public static IEnumerable SelectDirectoryContent(FileSystem fs, string session, ListFilter filter, string location, out ServerAPIResult result)
     {
-        List<FileElement> rudeRetVal = new List<FileElement>();
+        List<FileElement> retVal = new List<FileElement>();
 
         result = fs.List(session, location, 0, -1);
 
@@ -131,19 +131,19 @@ public static class RemoteContentProvider
                 {
                     if ((filter == ListFilter.NoFilter) || (filter == ListFilter.Folders))
                     {
-                        rudeRetVal.Add(new FileElement(record, location));
+                        retVal.Add(new FileElement(record, location));
                     }
                 }
                 else
                 {
                     if (filter != ListFilter.Folders)
                     {
-                        rudeRetVal.Add(new FileElement(record, location));
+                        retVal.Add(new FileElement(record, location));
                     }
                 }
             }
         }
 
-        return rudeRetVal;
+        return retVal;
     }
 }
