@@ -127,7 +127,7 @@ using SRT.Titan.Hosting;
           SRTWorkerRequest retVal = null;
           try 
           {
-              IServiceProvider svcProvider = HttpContext.Current as IServiceProvider;
+              IServiceProvider svcProvider = HttpContext.Current;
               if (svcProvider != null)
               {
                   HttpWorkerRequest workerRequest = (HttpWorkerRequest)svcProvider.GetService(typeof(HttpWorkerRequest));
@@ -356,7 +356,6 @@ using SRT.Titan.Hosting;
               }
               else if (result.ErrorCode == 5010)
               {
-                string url = Request.ServerVariables["PATH_INFO"];
                 Response.Redirect("QuickSendLogon.aspx?ReturnUrl=" + Request.ServerVariables["PATH_INFO"]);
               }
               else if (result.ErrorCode == 5011)

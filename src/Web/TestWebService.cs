@@ -61,8 +61,7 @@ using System.Security;
         /// </summary>
         /// <returns></returns>
         public string GetSRTSession() {
-            string result = (string) Session["SRTCookie"];
-            return result;
+            return (string) Session["SRTCookie"];
         }
 
         /// <summary>
